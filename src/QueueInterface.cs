@@ -126,7 +126,7 @@ public class QueueInterface : System.Web.Services.WebService
                 Response = "<HtcpoeMessage><Response ServiceName = '" + Urlname + "'><Success>1</Success><Description>服务不存在</Description></Response></HtcpoeMessage>";
             }
         }
-        catch (OracleException e)
+        catch (Exception e)
         {
             Response = "1";
             ErrorMsg = errorString + "," + e.Message;
@@ -1030,7 +1030,6 @@ public class QueueInterface : System.Web.Services.WebService
             OracleConnection Conn = new OracleConnection(strConn);
             Conn.Open();
             OracleCommand Cmd = new OracleCommand("SF_BLJK_PSJGQR", Conn);
-            OracleTransaction transaction = Conn.BeginTransaction();
             XmlNodeList orders = null;
             orders = doc.SelectNodes("//OrderItem");
             DbParameter[] Params = new DbParameter[7];
@@ -1078,6 +1077,7 @@ public class QueueInterface : System.Web.Services.WebService
                     Params[4].Value = skinTestopId;
                     Params[5].Value = skinTestopName;
                     Params[6].Value = skinTestTime;
+                    OracleTransaction transaction = Conn.BeginTransaction();
                     Cmd.Transaction = transaction;
                     try
                     {
