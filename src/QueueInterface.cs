@@ -121,6 +121,10 @@ public class QueueInterface : System.Web.Services.WebService
             {
                 Response = GetOtherInfoP(Request);
             }
+            else if (Urlname == "SERVICEDOCTORGROUP")
+            {
+                Response = updateDoctorGroup(Request);
+            }
             else
             {
                 Response = "<HtcpoeMessage><Response ServiceName = '" + Urlname + "'><Success>1</Success><Description>服务不存在</Description></Response></HtcpoeMessage>";
@@ -780,11 +784,11 @@ public class QueueInterface : System.Web.Services.WebService
                 oConn.Open();
                 OracleCommand oCot = new OracleCommand("SP_BLJK_YSZ000_UPDATE", oConn);
                 OracleCommand oCod = new OracleCommand("SP_BLJK_YSZMX0_UPDATE", oConn);
-                OracleTransaction transaction = oConn.BeginTransaction();
                 DbParameter[] groupParams = new DbParameter[7];
                 DbParameter[] groupDetailParams = new DbParameter[6];
                 foreach (XmlNode groupnode in group)
                 {
+                    OracleTransaction transaction = oConn.BeginTransaction();
                     lsh = "0";
                     string GroupId = CurXmlNodeValue(groupnode, "GroupId");
                     string GroupName = CurXmlNodeValue(groupnode, "GroupName");
@@ -831,7 +835,7 @@ public class QueueInterface : System.Web.Services.WebService
                         return "<HtcpoeMessage><Response ServiceName = 'SERVICEDOCTORGROUP'><Success>1</Success><Description>诊疗组同步过程异常！" + e.Message +
                             "</Description></Response></HtcpoeMessage>";
                     }
-                    groupDetail = groupnode.SelectNodes("//GroupDetail");
+                    groupDetail = groupnode.SelectNodes(".//GroupDetail");
                     foreach (XmlNode groupDetailnode in groupDetail)
                     {
                         string DoctorId = CurXmlNodeValue(groupDetailnode, "DoctorId");
@@ -885,7 +889,7 @@ public class QueueInterface : System.Web.Services.WebService
             return "<HtcpoeMessage><Response ServiceName = 'SERVICEDOCTORGROUP'><Success>1</Success><Description>调用接口异常！" + e.Message +
                                "</Description></Response></HtcpoeMessage>";
         }
-        return "<HtcpoeMessage><Response ServiceName='SERVICEDIAGNOSE'><Success>" + Success + "</Success><Description>" +
+        return "<HtcpoeMessage><Response ServiceName='SERVICEDOCTORGROUP'><Success>" + Success + "</Success><Description>" +
                  Description + "</Description></Response></HtcpoeMessage>";
     }
 
@@ -1118,6 +1122,7 @@ public class QueueInterface : System.Web.Services.WebService
     /// </summary>
     /// <param name="Request"></param>
     /// <returns></returns>
+    [WebMethod]
     public string QueryBed(string Request)
     {
         string Success = "";
@@ -1170,7 +1175,7 @@ public class QueueInterface : System.Web.Services.WebService
             {
                 Success = "0";
                 Description = "查无数据" + countnum.ToString();
-                return "<body><response><ORG_CODE value='" + orgcode + "'><RET_CODE>"+Success+"</RET_CODE><RET_INFO>无数据</RET_INFO><COUNT>0</COUNT><ORG_NAME>" + orgname + "+</ORG_NAME></ORG_CODE></response></body>";
+                return "<body><response><ORG_CODE value='" + orgcode + "'><RET_CODE>"+Success+"</RET_CODE><RET_INFO>无数据</RET_INFO><COUNT>0</COUNT><ORG_NAME>" + orgname + "</ORG_NAME></ORG_CODE></response></body>";
             }
             
         }

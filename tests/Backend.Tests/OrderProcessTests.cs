@@ -125,4 +125,20 @@ public class OrderProcessTests
 
         Assert.Contains("<Success>1</Success><Description>传入的串不是一个完整的xml串,", reply);
     }
+
+    [Fact]
+    public void DoctorGroupsAreStoredEachWithItsOwnDoctors()
+    {
+        string group = "<Group><GroupId>{0}</GroupId><GroupName>{0}组</GroupName><DeptId>10</DeptId><GroupFlag>1</GroupFlag>{1}</Group>";
+        string doctor = "<GroupDetail><DoctorId>{0}</DoctorId></GroupDetail>";
+
+        string reply = Call("SERVICEDOCTORGROUP", string.Format(group, "ZA", string.Format(doctor, "D1") + string.Format(doctor, "D2")) +
+            string.Format(group, "ZB", string.Format(doctor, "D3")));
+
+        Assert.Equal("<HtcpoeMessage><Response ServiceName='SERVICEDOCTORGROUP'><Success>0</Success><Description></Description></Response></HtcpoeMessage>", reply);
+        DataTable doctors = Rows("select g.WBZID0, g.YSZMC0, d.YSBH00 from BM_YSZ000 g, BM_YSZMX0 d where g.YSZID0 = d.YSZID0 and g.WBZID0 in ('ZA', 'ZB') order by d.YSBH00");
+        Assert.Equal(3, doctors.Rows.Count);
+        Assert.Equal(new object[] { "ZA", "ZA组", "D2" }, doctors.Rows[1].ItemArray);
+        Assert.Equal(new object[] { "ZB", "ZB组", "D3" }, doctors.Rows[2].ItemArray);
+    }
 }
