@@ -3,7 +3,7 @@
 # HIS database. run.sh and test.sh begin with it.
 set -euo pipefail
 cd "$(dirname "$0")"
-packages="mono-complete mono-fastcgi-server4 nginx-light locales postgresql"
+packages="mono-complete mono-fastcgi-server4 nginx-light locales postgresql gcc libinih-dev"
 if ! dpkg -s $packages >/dev/null 2>&1; then
     apt-get update
     DEBIAN_FRONTEND=noninteractive apt-get install -y $packages

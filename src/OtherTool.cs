@@ -183,7 +183,7 @@ public class OtherTool
         // 51210, which is at least 50906 and below 51387, so the result is "q".
         int result = array[0] * 256 + array[1];
         // The checks must stay in ascending order, because each band is only bounded above by its
-        // own test. Values from 55290 upward fall through to "* ", which has a trailing space.
+        // own test. Values from 55290 upward fall through to "*".
         if (result < 45217)
             return ("*");
         if (result < 45253)
@@ -233,6 +233,6 @@ public class OtherTool
         if (result < 55290)
             return ("z");
 
-        return "* ";
+        return "*";
     }
 }

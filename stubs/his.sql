@@ -279,3 +279,18 @@ CREATE VIEW VW_QYZX_BQCWQK AS
     FROM (SELECT BQID00 AS WARD_ID, BQMC00 AS WARD_NAME, count(*) FILTER (WHERE SFZY00 = '0') AS BED_NUM
             FROM ZY_CWSZ00 GROUP BY BQID00, BQMC00) w
         CROSS JOIN (SELECT a.ORG_NAME FROM QYZX_ORGNAME a, QYZX_ORGDZ0 b WHERE a.ORG_CODE = b.ZXYYID) o;
+
+-- The SQL log that DataAccessUtil.LogSql writes.
+CREATE SEQUENCE SQ_XT_SQLRZ0_ID0000;
+CREATE TABLE XT_SQLRZ0 (
+    ID0000 numeric PRIMARY KEY,
+    YGBH00 numeric,
+    YGXM00 varchar(50),
+    JSJIP0 varchar(50),
+    JSJMAC varchar(50),
+    XTDM00 varchar(20),
+    SQL000 varchar(4000),
+    ZXSJ00 numeric,
+    JCID00 numeric,
+    BZ0000 varchar(200)
+);

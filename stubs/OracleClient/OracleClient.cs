@@ -56,10 +56,13 @@ namespace System.Data.OracleClient
         }
 
         // A connection that the code never closes goes back to the pool when it is collected, as
-        // in the Oracle client.
+        // in the Oracle client; not while the process or domain ends, when the pool goes too.
         ~OracleConnection()
         {
-            Npgsql.Dispose();
+            if (!Environment.HasShutdownStarted && !AppDomain.CurrentDomain.IsFinalizingForUnload())
+            {
+                Npgsql.Dispose();
+            }
         }
 
         public ConnectionState State

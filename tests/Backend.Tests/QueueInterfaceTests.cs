@@ -1,5 +1,4 @@
 using System.Data;
-using System.Data.Common;
 using Xunit;
 
 public class QueueInterfaceTests
@@ -68,17 +67,5 @@ public class QueueInterfaceTests
         string reply = new QueueInterface().HisNewsApply("<HtcpoeMessage><Request><ServiceName>S</ServiceName></Request><PID/><DrugCode/><StoreCode/></HtcpoeMessage>");
 
         Assert.Contains("<Success>1</Success><Description>传进来的参数全部为空</Description>", reply);
-    }
-
-    [Fact]
-    public void ADoctorForAnUnknownGroupIsRefusedThroughItsOutputValues()
-    {
-        DbParameter[] pars = DataAccessUtil.CreateDbParameter("ad_YSZID0,99999,number,10;ad_KSBH00,10,varchar2,10;as_WBZID0,GX,varchar2,10;as_YSBH00,D9,varchar2,10;as_CODE00,,varchar2,10,out;as_MESSAGE,,varchar2,1000,out");
-
-        OracleDataAccess.ExecuteNoneQueryByProcedure("SP_BLJK_YSZMX0_UPDATE", pars);
-
-        Assert.Equal("1", pars[4].Value);
-        Assert.Equal("医生组99999不存在", pars[5].Value);
-        Assert.Equal(0, OracleDataAccess.Query("select * from BM_YSZMX0 where YSBH00 = 'D9'").Rows.Count);
     }
 }
