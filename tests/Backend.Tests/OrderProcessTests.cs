@@ -23,18 +23,13 @@ public class OrderProcessTests
             "<Drug><Dose>2</Dose><DoseUnitCode>g</DoseUnitCode><SkinTest>1</SkinTest></Drug></OrderItem>";
     }
 
-    static DataTable Rows(string sql)
-    {
-        return OracleDataAccess.Query(sql);
-    }
-
     [Fact]
     public void OrdersWithFlagTjReachTheWardOrders()
     {
         string reply = Call("SERVICEORDERCHANGE", "<Flag>tj</Flag><User><UserId>7</UserId></User>" + Order("S1", "101") + Order("S2", "101"));
 
         Assert.Equal("<HtcpoeMessage><Response ServiceName = 'SERVICEORDERCHANGE '><Success>0</Success><Description>成功</Description></Response></HtcpoeMessage>", reply);
-        DataTable ward = Rows("select YZID00, YPBM00, JL0000 from ZY_BQYZ00 where ZYID00 = '101' order by YZID00");
+        DataTable ward = OracleDataAccess.Query("select YZID00, YPBM00, JL0000 from ZY_BQYZ00 where ZYID00 = '101' order by YZID00");
         Assert.Equal(2, ward.Rows.Count);
         Assert.Equal(new object[] { "S2", "YP-S2", "2" }, ward.Rows[1].ItemArray);
     }
@@ -45,7 +40,7 @@ public class OrderProcessTests
         string reply = Call("SERVICEORDERCHANGE", "<Flag>tj</Flag>" + Order("", "102"));
 
         Assert.Contains("<Success>1</Success><Description>医嘱号(OrderSn)不能为空</Description>", reply);
-        Assert.Equal(0, Rows("select * from BLJK_YZJKB0 where Ipid = '102'").Rows.Count);
+        Assert.Equal(0, OracleDataAccess.Query("select * from BLJK_YZJKB0 where Ipid = '102'").Rows.Count);
     }
 
     [Fact]
@@ -69,7 +64,7 @@ public class OrderProcessTests
         string reply = Call("SERVICESKINTEST", string.Format(item, "P1", "阴性") + string.Format(item, "P2", "阳性"));
 
         Assert.Contains("<Success>0</Success>", reply);
-        DataTable ward = Rows("select PSJG00, PSYGH0, PSYGXM from ZY_BQYZ00 where ZYID00 = '103' order by YZID00");
+        DataTable ward = OracleDataAccess.Query("select PSJG00, PSYGH0, PSYGXM from ZY_BQYZ00 where ZYID00 = '103' order by YZID00");
         Assert.Equal(new object[] { "阴性", "9", "李" }, ward.Rows[0].ItemArray);
         Assert.Equal("阳性", ward.Rows[1][0]);
     }
@@ -91,7 +86,7 @@ public class OrderProcessTests
             string.Format(item, "J18", "肺炎") + string.Format(item, "I10", "高血压"));
 
         Assert.Contains("<Success>0</Success><Description>成功</Description>", reply);
-        DataTable diagnoses = Rows("select ICD000, ZDRQ00, ZDSJ00, BRZS00, COUNT0 from ZY_BRZD00 where ZYID00 = 105 order by COUNT0");
+        DataTable diagnoses = OracleDataAccess.Query("select ICD000, ZDRQ00, ZDSJ00, BRZS00, COUNT0 from ZY_BRZD00 where ZYID00 = 105 order by COUNT0");
         Assert.Equal(new object[] { "J18", "20261218", "12:00:00", "发热", "1-2" }, diagnoses.Rows[0].ItemArray);
         Assert.Equal(new object[] { "I10", "20261218", "12:00:00", "发热", "2-2" }, diagnoses.Rows[1].ItemArray);
     }
@@ -102,7 +97,7 @@ public class OrderProcessTests
         string reply = Call("SERVICEDIAGNOSE", "<Patient><Ipid>106</Ipid><Pid>6</Pid></Patient>");
 
         Assert.Contains("<Success>1</Success><Description>无数据</Description>", reply);
-        Assert.Equal(0, Rows("select * from ZY_BRZD00 where ZYID00 = 106").Rows.Count);
+        Assert.Equal(0, OracleDataAccess.Query("select * from ZY_BRZD00 where ZYID00 = 106").Rows.Count);
     }
 
     [Fact]
@@ -136,7 +131,7 @@ public class OrderProcessTests
             string.Format(group, "ZB", string.Format(doctor, "D3")));
 
         Assert.Equal("<HtcpoeMessage><Response ServiceName='SERVICEDOCTORGROUP'><Success>0</Success><Description></Description></Response></HtcpoeMessage>", reply);
-        DataTable doctors = Rows("select g.WBZID0, g.YSZMC0, d.YSBH00 from BM_YSZ000 g, BM_YSZMX0 d where g.YSZID0 = d.YSZID0 and g.WBZID0 in ('ZA', 'ZB') order by d.YSBH00");
+        DataTable doctors = OracleDataAccess.Query("select g.WBZID0, g.YSZMC0, d.YSBH00 from BM_YSZ000 g, BM_YSZMX0 d where g.YSZID0 = d.YSZID0 and g.WBZID0 in ('ZA', 'ZB') order by d.YSBH00");
         Assert.Equal(3, doctors.Rows.Count);
         Assert.Equal(new object[] { "ZA", "ZA组", "D2" }, doctors.Rows[1].ItemArray);
         Assert.Equal(new object[] { "ZB", "ZB组", "D3" }, doctors.Rows[2].ItemArray);
