@@ -107,10 +107,13 @@ public class OtherTool
     {
         MemoryStream mem = new MemoryStream();
         XmlTextWriter writer = new XmlTextWriter(mem, null);
-        // The declaration is written before the document is saved into the same writer, so it
-        // leads the output.
+        // The declaration is written before the document's nodes, so it leads the output. A
+        // declaration of the document's own is left out: a second one would make the text invalid.
         writer.WriteProcessingInstruction("xml", "version=\"1.0\" encoding=\"UTF-8\"");
-        doc.Save(writer);
+        foreach (XmlNode node in doc.ChildNodes)
+            if (node.NodeType != XmlNodeType.XmlDeclaration)
+                node.WriteTo(writer);
+        writer.Flush();
         StreamReader sr = new StreamReader(mem, System.Text.Encoding.UTF8);
         // The stream must be rewound after writing, or ReadToEnd returns nothing.
         mem.Position = 0;
@@ -127,7 +130,7 @@ public class OtherTool
     /// <returns></returns>
     public static bool isIpAddress(string s)
     {
-        string Pattern = @"(((2[0-4]\d)|(25[0-5]))|(1\d{2})|([1-9]\d)|(\d))[.](((2[0-4]\d)|(25[0-5]))|(1\d{2})|([1-9]\d)|(\d))[.](((2[0-4]\d)|(25[0-5]))|(1\d{2})|([1-9]\d)|(\d))[.](((2[0-4]\d)|(25[0-5]))|(1\d{2})|([1-9]\d)|(\d))";
+        string Pattern = @"^(((2[0-4]\d)|(25[0-5]))|(1\d{2})|([1-9]\d)|(\d))[.](((2[0-4]\d)|(25[0-5]))|(1\d{2})|([1-9]\d)|(\d))[.](((2[0-4]\d)|(25[0-5]))|(1\d{2})|([1-9]\d)|(\d))[.](((2[0-4]\d)|(25[0-5]))|(1\d{2})|([1-9]\d)|(\d))$";
         return Regex.IsMatch(s, Pattern);
     }
 

@@ -116,6 +116,7 @@ public class LibraryTests
     {
         Assert.True(OtherTool.isIpAddress("127.0.0.1"));
         Assert.False(OtherTool.isIpAddress("127.0.1"));
+        Assert.False(OtherTool.isIpAddress("256.0.0.1"));
     }
 
     [Fact]
@@ -123,7 +124,10 @@ public class LibraryTests
     {
         XmlDocument doc = new XmlDocument();
         doc.LoadXml("<a><b>1</b></a>");
+        XmlDocument declared = new XmlDocument();
+        declared.LoadXml("<?xml version=\"1.0\" encoding=\"GB2312\"?><a><b>1</b></a>");
 
         Assert.Equal("<?xml version=\"1.0\" encoding=\"UTF-8\"?><a><b>1</b></a>", OtherTool.ConvertXmlToString(ref doc));
+        Assert.Equal("<?xml version=\"1.0\" encoding=\"UTF-8\"?><a><b>1</b></a>", OtherTool.ConvertXmlToString(ref declared));
     }
 }
