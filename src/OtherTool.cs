@@ -61,6 +61,8 @@ public class OtherTool
         return File.Exists(filePath);
     }
 
+    private static System.Random random = new System.Random();
+
     /// <summary>
     /// 获取随机数（最大9位）
     /// </summary>
@@ -85,11 +87,15 @@ public class OtherTool
             max *= 10;
         }
         max--;
-        System.Random ro = new System.Random();
-        // Random.Next excludes its upper bound. With 3 digits, min is 100 and max is 999, so the
-        // code is in 100..998. A new seeded Random on each call can repeat values for calls made
-        // close together.
-        code = ro.Next(min, max);
+        // One Random for every call, so calls made close together don't repeat a seed; it is
+        // locked because Random is not thread-safe.
+        System.Random ro = random;
+        // Random.Next excludes its upper bound, hence max + 1. With 3 digits, min is 100 and max
+        // is 999, so the code is in 100..999.
+        lock (ro)
+        {
+            code = ro.Next(min, max + 1);
+        }
 
         result = Convert.ToString(code);
 
