@@ -152,6 +152,7 @@ public class QueueInterface : System.Web.Services.WebService
         string orderSn = "", parentOrderSn = "", drugCode = "", Dose = "", DoseUnitCode = "", orderType = "";
         float lsnum = 0;
         StringBuilder sbLogFile = new StringBuilder();
+        OracleConnection orderConn = null;
         try
         {
             XmlDocument doc = new XmlDocument();
@@ -167,7 +168,7 @@ public class QueueInterface : System.Web.Services.WebService
             orders = doc.SelectNodes("//OrderItem");
             lsnum = Convert.ToInt32(OracleDataAccess.GetSequence("SQ_BLJK_YZJKB0_LSH000"));//获得临时序列号
             string strConn = OracleDataAccess.GetConnectionString();
-            OracleConnection orderConn = new OracleConnection(strConn);
+            orderConn = new OracleConnection(strConn);
             orderConn.Open();
             OracleCommand orderCmd = new OracleCommand("SP_BLJK_YZCL00", orderConn);
             OracleTransaction transaction = orderConn.BeginTransaction();
@@ -574,6 +575,10 @@ public class QueueInterface : System.Web.Services.WebService
             Success = "1";
             Description = e.Message;
         }
+        finally
+        {
+            if (orderConn != null) { orderConn.Close(); }
+        }
         return "<HtcpoeMessage><Response ServiceName = 'SERVICEORDERCHANGE '><Success>" + Success + "</Success><Description>" +
                  Description + "</Description></Response></HtcpoeMessage>";
     }
@@ -944,6 +949,7 @@ public class QueueInterface : System.Web.Services.WebService
         string Success = "1";
         string Description = "";
         string Tmp = "";
+        OracleConnection Conn = null;
         try
         {
             StringBuilder sbLogFile = new StringBuilder();
@@ -958,7 +964,7 @@ public class QueueInterface : System.Web.Services.WebService
             if (zyid == "") { zyid = "0"; }
 
             string strConn = OracleDataAccess.GetConnectionString();
-            OracleConnection Conn = new OracleConnection(strConn);
+            Conn = new OracleConnection(strConn);
             Conn.Open();
             OracleCommand Cmd = new OracleCommand("SP_BLJK_StocKcheck", Conn);
             OracleTransaction transaction = Conn.BeginTransaction();
@@ -1008,6 +1014,10 @@ public class QueueInterface : System.Web.Services.WebService
             return "<HtcpoeMessage><Response ServiceName='SERVICESTOCKVERIFY'><Success>1</Success><Description>" + e.Message +
                     "</Description></Response></HtcpoeMessage>";
         }
+        finally
+        {
+            if (Conn != null) { Conn.Close(); }
+        }
         return "<HtcpoeMessage><Response ServiceName='SERVICESTOCKVERIFY'><Success>" + Success + "</Success><Description>" +
                  Description + "</Description></Response></HtcpoeMessage>";
     }
@@ -1021,6 +1031,7 @@ public class QueueInterface : System.Web.Services.WebService
     {
         string Success = "1";
         string Description = "";
+        OracleConnection Conn = null;
 
         try
         {
@@ -1031,7 +1042,7 @@ public class QueueInterface : System.Web.Services.WebService
             string servicename = XmlNodeValue(doc, "HtcpoeMessage/Request/ServiceName");
 
             string strConn = OracleDataAccess.GetConnectionString();
-            OracleConnection Conn = new OracleConnection(strConn);
+            Conn = new OracleConnection(strConn);
             Conn.Open();
             OracleCommand Cmd = new OracleCommand("SF_BLJK_PSJGQR", Conn);
             XmlNodeList orders = null;
@@ -1112,6 +1123,10 @@ public class QueueInterface : System.Web.Services.WebService
         {
             Success = "1";
             Description = e.Message;
+        }
+        finally
+        {
+            if (Conn != null) { Conn.Close(); }
         }
 
         return "<HtcpoeMessage><Response ServiceName = 'SERVICESKINTEST '><Success>" + Success + "</Success><Description>" +
@@ -1329,6 +1344,7 @@ public class QueueInterface : System.Web.Services.WebService
         string dygc = "";
         string dostr = "";
         string lsnum = "";
+        OracleConnection Conn = null;
         try
         {
             StringBuilder sbLogFile = new StringBuilder();
@@ -1344,7 +1360,7 @@ public class QueueInterface : System.Web.Services.WebService
             if (zyid == "") { zyid = "0"; }
             if (PID == "") { PID = "0"; }
             string strConn = OracleDataAccess.GetConnectionString();
-            OracleConnection Conn = new OracleConnection(strConn);
+            Conn = new OracleConnection(strConn);
             Conn.Open();
             lsnum = "a";
             OracleCommand Cmd = new OracleCommand("SP_BLJK_OthersServiceProc", Conn);
@@ -1406,6 +1422,10 @@ public class QueueInterface : System.Web.Services.WebService
         {
             return "<HtcpoeMessage><Response ServiceName= '" + dygc + "'><Success>1</Success><Description>" + e.Message + " lsnum=" +lsnum+ 
                     "</Description></Response></HtcpoeMessage>";
+        }
+        finally
+        {
+            if (Conn != null) { Conn.Close(); }
         }
         return "<HtcpoeMessage><Response ServiceName= '" + dygc + "'><Success>" + Success + "</Success><Description>" +
                  Description + "</Description></Response></HtcpoeMessage>";

@@ -9,9 +9,23 @@ public class OrderProcessTests
 {
     const string Header = "<?xml version='1.0' encoding='GB2312' ?>";
 
+    static object NewestBackend()
+    {
+        return OracleDataAccess.Query("select max(backend_start) from pg_stat_activity where datname = 'his' and backend_type = 'client backend'").Rows[0][0];
+    }
+
+    /// <summary>
+    /// Also checks that the call hands back every connection it opens. The stand-in's pool is
+    /// emptied first, so the call takes the connection that NewestBackend opened; one that it leaves
+    /// open makes the query after the call start a newer backend. The tests run one at a time
+    /// (xunit.runner.json), so no other test starts one meanwhile.
+    /// </summary>
     static string Call(string service, string body)
     {
+        Npgsql.NpgsqlConnection.ClearAllPools();
+        object newest = NewestBackend();
         string reply = new QueueInterface().OrderProcess("<HtcpoeMessage><Request><ServiceName>" + service + "</ServiceName></Request>" + body + "</HtcpoeMessage>");
+        Assert.Equal(newest, NewestBackend());
         Assert.StartsWith(Header, reply);
         return reply.Substring(Header.Length);
     }
