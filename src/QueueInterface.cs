@@ -1181,7 +1181,7 @@ public class QueueInterface : System.Web.Services.WebService
                 foreach (DataRow dr in datats.Rows)
                 {
                     countnum++;
-                    resultxml = resultxml + "<BED_INFOR><WARD_ID>" + dr["WARD_ID"].ToString() + "</WARD_ID><WARD_NAME>" + dr["WARD_NAME"].ToString() + "</WARD_NAME><BED_NUM>" + dr["BED_NUM"].ToString() + "</BED_NUM><SURPLUS_BED_NUM>" + dr["BED_NUM"].ToString() + "</SURPLUS_BED_NUM></BED_INFOR>";
+                    resultxml = resultxml + "<BED_INFOR><WARD_ID>" + dr["WARD_ID"].ToString() + "</WARD_ID><WARD_NAME>" + dr["WARD_NAME"].ToString() + "</WARD_NAME><BED_NUM>" + dr["BED_NUM"].ToString() + "</BED_NUM><SURPLUS_BED_NUM>" + dr["SURPLUS_BED_NUM"].ToString() + "</SURPLUS_BED_NUM></BED_INFOR>";
                 }
                 resultxml = resultxml + "</ORG_CODE></response></body>";
                 return resultxml;

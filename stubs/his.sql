@@ -265,7 +265,8 @@ BEGIN
 END
 $$;
 
--- The regional platform's bed query: the hospital's own code and name, and the free beds per ward.
+-- The regional platform's bed query: the hospital's own code and name, and the beds and free beds
+-- per ward.
 CREATE TABLE QYZX_ORGNAME (ORG_CODE varchar(30) PRIMARY KEY, ORG_NAME varchar(100));
 CREATE TABLE QYZX_ORGDZ0 (ZXYYID varchar(30));
 CREATE TABLE ZY_CWSZ00 (
@@ -275,8 +276,9 @@ CREATE TABLE ZY_CWSZ00 (
     SFZY00 varchar(1) DEFAULT '0' -- '1' while the bed is taken
 );
 CREATE VIEW VW_QYZX_BQCWQK AS
-    SELECT o.ORG_NAME, count(*) OVER () AS COUNT, w.WARD_ID, w.WARD_NAME, w.BED_NUM
-    FROM (SELECT BQID00 AS WARD_ID, BQMC00 AS WARD_NAME, count(*) FILTER (WHERE SFZY00 = '0') AS BED_NUM
+    SELECT o.ORG_NAME, count(*) OVER () AS COUNT, w.WARD_ID, w.WARD_NAME, w.BED_NUM, w.SURPLUS_BED_NUM
+    FROM (SELECT BQID00 AS WARD_ID, BQMC00 AS WARD_NAME, count(*) AS BED_NUM,
+                count(*) FILTER (WHERE SFZY00 = '0') AS SURPLUS_BED_NUM
             FROM ZY_CWSZ00 GROUP BY BQID00, BQMC00) w
         CROSS JOIN (SELECT a.ORG_NAME FROM QYZX_ORGNAME a, QYZX_ORGDZ0 b WHERE a.ORG_CODE = b.ZXYYID) o;
 

@@ -22,7 +22,7 @@ public class QueueInterfaceTests
     }
 
     [Fact]
-    public void QueryBedAnswersTheFreeBedsOfEachWardForTheHospitalOnly()
+    public void QueryBedAnswersTheBedsAndFreeBedsOfEachWardForTheHospitalOnly()
     {
         OracleDataAccess.ExecuteNoneQuery("insert into QYZX_ORGNAME values ('H001', '市一院')");
         OracleDataAccess.ExecuteNoneQuery("insert into QYZX_ORGDZ0 values ('H001')");
@@ -32,8 +32,8 @@ public class QueueInterfaceTests
         string reply = new QueueInterface().QueryBed(string.Format(request, "H001"));
 
         Assert.StartsWith("<body><response><ORG_CODE value='H001'><RET_CODE>0</RET_CODE><RET_INFO>成功</RET_INFO><ORG_NAME>市一院</ORG_NAME><COUNT>2</COUNT>", reply);
-        Assert.Contains("<BED_INFOR><WARD_ID>W1</WARD_ID><WARD_NAME>内科</WARD_NAME><BED_NUM>2</BED_NUM><SURPLUS_BED_NUM>2</SURPLUS_BED_NUM></BED_INFOR>", reply);
-        Assert.Contains("<WARD_ID>W2</WARD_ID><WARD_NAME>外科</WARD_NAME><BED_NUM>0</BED_NUM>", reply);
+        Assert.Contains("<BED_INFOR><WARD_ID>W1</WARD_ID><WARD_NAME>内科</WARD_NAME><BED_NUM>3</BED_NUM><SURPLUS_BED_NUM>2</SURPLUS_BED_NUM></BED_INFOR>", reply);
+        Assert.Contains("<WARD_ID>W2</WARD_ID><WARD_NAME>外科</WARD_NAME><BED_NUM>1</BED_NUM><SURPLUS_BED_NUM>0</SURPLUS_BED_NUM>", reply);
         Assert.Contains("<RET_CODE>1</RET_CODE><RET_INFO>非法用户操作</RET_INFO>", new QueueInterface().QueryBed(string.Format(request, "H002")));
     }
 
