@@ -77,7 +77,7 @@ public class QueueInterface : System.Web.Services.WebService
             {
                 LogSql("收到", Request);
             }
-            catch (OracleException e)
+            catch (Exception e)
             {
                 ErrorMsg = e.Message;
                 Response = "1";
