@@ -1213,9 +1213,9 @@ public class QueueInterface : System.Web.Services.WebService
         string sql;
         DataTable dt;
         string servicename = ""; 
-        string parentOrderSn;
-        string orderSn;
-        string brid = "", ypmc = "", yfmc = "";
+        string PID;
+        string ypbm;
+        string brxm = "", ypmc = "", yfmc = "";
         string yfbm = "";
         string moneyPart = "";
         string Params = "";
@@ -1240,8 +1240,8 @@ public class QueueInterface : System.Web.Services.WebService
             try
             {
                 servicename = XmlNodeValue(doc, "HtcpoeMessage/Request/ServiceName");
-                parentOrderSn = XmlNodeValue(doc, "HtcpoeMessage/PID");
-                orderSn = XmlNodeValue(doc, "HtcpoeMessage/DrugCode");
+                PID = XmlNodeValue(doc, "HtcpoeMessage/PID");
+                ypbm = XmlNodeValue(doc, "HtcpoeMessage/DrugCode");
                 yfbm = XmlNodeValue(doc, "HtcpoeMessage/StoreCode");
             }
             catch (Exception ex)
@@ -1253,45 +1253,45 @@ public class QueueInterface : System.Web.Services.WebService
 
 
 
-            if (parentOrderSn == "" && (orderSn == "" || yfbm == ""))
+            if (PID == "" && (ypbm == "" || yfbm == ""))
             {
-                if (orderSn == "" && yfbm == "")
+                if (ypbm == "" && yfbm == "")
                 {
                     Description = "<HtcpoeMessage><Response ServiceName=\"" + servicename + "\"><Success>" + Success + "</Success><Description>传进来的参数全部为空</Description></Response></HtcpoeMessage>";
                 }
-                else if (orderSn == "" && yfbm != "")
+                else if (ypbm == "" && yfbm != "")
                 {
                     Description = "<HtcpoeMessage><Response ServiceName=\"" + servicename + "\"><Success>" + Success + "</Success><Description>查询药品价格时药品编码不能为空</Description></Response></HtcpoeMessage>";
                 }
-                else if (orderSn != "" && yfbm == "")
+                else if (ypbm != "" && yfbm == "")
                 {
                     Description = "<HtcpoeMessage><Response ServiceName=\"" + servicename + "\"><Success>" + Success + "</Success><Description>查询药品价格时药房编号不能为空</Description></Response></HtcpoeMessage>";
                 }
                 return Params + Description;
             }
 
-            if (parentOrderSn != "")
+            if (PID != "")
             {
                 sql = "select b.BRXM00 from ZY_BRZHXX A,BM_BRXXB0 b where a.brid00=b.brid00 and  a.BRID00=:BRID00";
-                dt = QueryWithParameters(sql, new OracleParameter("BRID00", parentOrderSn));
+                dt = QueryWithParameters(sql, new OracleParameter("BRID00", PID));
                 if (dt.Rows.Count == 0)
                 {
-                    Description = "病人编号" + parentOrderSn + "没有查到账户！";
+                    Description = "病人编号" + PID + "没有查到账户！";
                     Description = Params + "<HtcpoeMessage><Response ServiceName=\"" + servicename + "\"><Success>" + Success + "</Success><Description>" + Description + "</Description></Response></HtcpoeMessage>";
                     return Description;
                 }
-                brid = dt.Rows[0][0].ToString();
+                brxm = dt.Rows[0][0].ToString();
                 sql = "select sf_bq_kyje00(null,:BRID00) from dual";
-                dt = QueryWithParameters(sql, new OracleParameter("BRID00", parentOrderSn));
+                dt = QueryWithParameters(sql, new OracleParameter("BRID00", PID));
                 moneyPart = "的账户余额：" + dt.Rows[0][0].ToString() + "!";
             }
-            if (orderSn != "" && yfbm != "")
+            if (ypbm != "" && yfbm != "")
             {
                 sql = "select YPMC00 from BM_YD0000 where YPBM00=:YPBM00";
-                dt = QueryWithParameters(sql, new OracleParameter("YPBM00", orderSn));
+                dt = QueryWithParameters(sql, new OracleParameter("YPBM00", ypbm));
                 if (dt.Rows.Count == 0)
                 {
-                    Description = "药品代码:" + orderSn + "不存在!";
+                    Description = "药品代码:" + ypbm + "不存在!";
                     Description = "<HtcpoeMessage><Response ServiceName=\"" + servicename + "\"><Success>" + Success + "</Success><Description>" + Description + "</Description></Response></HtcpoeMessage>";
                     Tmp = Params + Description;
                     return Tmp;
@@ -1308,7 +1308,7 @@ public class QueueInterface : System.Web.Services.WebService
                 yfmc = dt.Rows[0][0].ToString();
                 yfbm = dt.Rows[0][1].ToString();
                 sql = "select YPMC00,LSJ000 from VW_YF_YPKCXX where YPBM00=:YPBM00 and YFBMBH =:YFBMBH";
-                dt = QueryWithParameters(sql, new OracleParameter("YPBM00", orderSn), new OracleParameter("YFBMBH", yfbm));
+                dt = QueryWithParameters(sql, new OracleParameter("YPBM00", ypbm), new OracleParameter("YFBMBH", yfbm));
                 if (dt.Rows.Count == 0)
                 {
                     moneyPart = moneyPart + "药品 " + ypmc + " 在药房 " + yfmc + " 没有隶属！";
