@@ -28,8 +28,8 @@ public class QueueInterface : System.Web.Services.WebService
     [WebMethod]
     public string ConnecttoDb()
     {
-        string ErrorStr = "", tempsql = "", parameters = "", hisConn = "";
-        OracleConnection CnErrInsert = null;
+        string ErrorStr = "", strConn = "", parameters = "", hisConn = "";
+        OracleConnection conn = null;
         StringBuilder sbLogFile = new StringBuilder();
 
         try
@@ -40,12 +40,12 @@ public class QueueInterface : System.Web.Services.WebService
                 hisConn = ConfigurationManager.ConnectionStrings["HISCONN"].ConnectionString;
                 if (hisConn == "")
                 { Exception ex = new Exception("配置文件中连接字符串未找到"); throw ex; }
-                tempsql = hisConn;
-                tempsql = tempsql.Replace("p***", "sd_dzbljk");
-                tempsql = tempsql.Replace("sd_hospital", "sd_dzbljk");
-                CnErrInsert = new OracleConnection(tempsql);
-                CnErrInsert.Open();
-                CnErrInsert.Close();
+                strConn = hisConn;
+                strConn = strConn.Replace("p***", "sd_dzbljk");
+                strConn = strConn.Replace("sd_hospital", "sd_dzbljk");
+                conn = new OracleConnection(strConn);
+                conn.Open();
+                conn.Close();
                 ErrorStr = "数据库连接成功";
             }
         }
@@ -70,7 +70,7 @@ public class QueueInterface : System.Web.Services.WebService
         string errorString = "";
 
         string responseBindString = "<?xml version='1.0' encoding='GB2312' ?>";
-        string Urlname = "";
+        string serviceName = "";
         try
         {
             try
@@ -92,49 +92,49 @@ public class QueueInterface : System.Web.Services.WebService
 
             errorString = "传入的串不是一个完整的xml串";
             doc.LoadXml(Request);
-            Urlname = XmlNodeValue(doc, "HtcpoeMessage/Request/ServiceName");
+            serviceName = XmlNodeValue(doc, "HtcpoeMessage/Request/ServiceName");
             errorString = "";
             if (ErrorMsg != "")
             {
                 return "<HtcpoeMessage><Response ServiceName = ''><Success>1</Success><Description>" + ErrorMsg + "</Description></Response></HtcpoeMessage>";
             }
-            if (Urlname == "SERVICEORDERCHANGE")
+            if (serviceName == "SERVICEORDERCHANGE")
             {
                 Response = OrderRequest(Request); //医嘱同步
             }
-            else if (Urlname == "SERVICESTOCKVERIFY")
+            else if (serviceName == "SERVICESTOCKVERIFY")
             {
 
                 //库存
                 Response = StockCheckP(Request);
             }
-            else if (Urlname == "SERVICESKINTEST")
+            else if (serviceName == "SERVICESKINTEST")
             {
                 //皮试结果回写
                 Response = OrderSkinTest(Request);
             }
-            else if (Urlname == "SERVICEDIAGNOSE")//入院诊断
+            else if (serviceName == "SERVICEDIAGNOSE")//入院诊断
             {
                 Response = UpdatePatientDiagnose(Request);
             }
-            else if (Urlname == "SERVICEDRUGPRICE" || Urlname == "SERVICEDRUGSELF")
+            else if (serviceName == "SERVICEDRUGPRICE" || serviceName == "SERVICEDRUGSELF")
             {
                 Response = GetOtherInfoP(Request);
             }
-            else if (Urlname == "SERVICEDOCTORGROUP")
+            else if (serviceName == "SERVICEDOCTORGROUP")
             {
                 Response = updateDoctorGroup(Request);
             }
             else
             {
-                Response = "<HtcpoeMessage><Response ServiceName = '" + Urlname + "'><Success>1</Success><Description>服务不存在</Description></Response></HtcpoeMessage>";
+                Response = "<HtcpoeMessage><Response ServiceName = '" + serviceName + "'><Success>1</Success><Description>服务不存在</Description></Response></HtcpoeMessage>";
             }
         }
         catch (Exception e)
         {
             Response = "1";
             ErrorMsg = errorString + "," + e.Message;
-            Response = "<HtcpoeMessage><Response ServiceName = '" + Urlname + "'><Success>1</Success><Description>" + ErrorMsg + "</Description></Response></HtcpoeMessage>";
+            Response = "<HtcpoeMessage><Response ServiceName = '" + serviceName + "'><Success>1</Success><Description>" + ErrorMsg + "</Description></Response></HtcpoeMessage>";
         }
         LogSql("回复", Response);
         return responseBindString + Response;
@@ -787,8 +787,8 @@ public class QueueInterface : System.Web.Services.WebService
             using (OracleConnection oConn = new OracleConnection(strConn))
             {
                 oConn.Open();
-                OracleCommand oCot = new OracleCommand("SP_BLJK_YSZ000_UPDATE", oConn);
-                OracleCommand oCod = new OracleCommand("SP_BLJK_YSZMX0_UPDATE", oConn);
+                OracleCommand groupCmd = new OracleCommand("SP_BLJK_YSZ000_UPDATE", oConn);
+                OracleCommand groupDetailCmd = new OracleCommand("SP_BLJK_YSZMX0_UPDATE", oConn);
                 DbParameter[] groupParams = new DbParameter[7];
                 DbParameter[] groupDetailParams = new DbParameter[6];
                 foreach (XmlNode groupnode in group)
@@ -816,13 +816,13 @@ public class QueueInterface : System.Web.Services.WebService
                     groupParams[6].Direction = ParameterDirection.Output;
                     try
                     {
-                        oCot.Transaction = transaction;
-                        oCot.CommandType = CommandType.StoredProcedure;
-                        oCot.Parameters.Clear();
-                        oCot.Parameters.AddRange(groupParams);
-                        oCot.ExecuteNonQuery();
-                        Success = oCot.Parameters["as_CODE00"].Value.ToString();
-                        Description = oCot.Parameters["as_MESSAGE"].Value.ToString();
+                        groupCmd.Transaction = transaction;
+                        groupCmd.CommandType = CommandType.StoredProcedure;
+                        groupCmd.Parameters.Clear();
+                        groupCmd.Parameters.AddRange(groupParams);
+                        groupCmd.ExecuteNonQuery();
+                        Success = groupCmd.Parameters["as_CODE00"].Value.ToString();
+                        Description = groupCmd.Parameters["as_MESSAGE"].Value.ToString();
                         if (Success != "0")
                         {
                             transaction.Rollback();
@@ -846,8 +846,8 @@ public class QueueInterface : System.Web.Services.WebService
                         string DoctorId = CurXmlNodeValue(groupDetailnode, "DoctorId");
                         if (!string.IsNullOrEmpty(DoctorId))
                         {
-                            oCod.Transaction = transaction;
-                            oCod.CommandType = CommandType.StoredProcedure;
+                            groupDetailCmd.Transaction = transaction;
+                            groupDetailCmd.CommandType = CommandType.StoredProcedure;
                             Array.Clear(groupDetailParams, 0, groupDetailParams.Length);
                             groupDetailParams[0] = new OracleParameter("ad_YSZID0", OracleType.VarChar);
                             groupDetailParams[1] = new OracleParameter("ad_KSBH00", OracleType.VarChar);
@@ -863,11 +863,11 @@ public class QueueInterface : System.Web.Services.WebService
                                 groupDetailParams[3].Value = DoctorId;
                                 groupDetailParams[4].Direction = ParameterDirection.Output;
                                 groupDetailParams[5].Direction = ParameterDirection.Output;
-                                oCod.Parameters.Clear();
-                                oCod.Parameters.AddRange(groupDetailParams);
-                                oCod.ExecuteNonQuery();
-                                Success = oCod.Parameters["as_CODE00"].Value.ToString();
-                                Description = oCod.Parameters["as_MESSAGE"].Value.ToString();
+                                groupDetailCmd.Parameters.Clear();
+                                groupDetailCmd.Parameters.AddRange(groupDetailParams);
+                                groupDetailCmd.ExecuteNonQuery();
+                                Success = groupDetailCmd.Parameters["as_CODE00"].Value.ToString();
+                                Description = groupDetailCmd.Parameters["as_MESSAGE"].Value.ToString();
                                 if (Success != "0")
                                 {
                                     transaction.Rollback();
