@@ -261,8 +261,7 @@ public class OracleDataAccess
                 // line above instead.
                 if (strConnOri == "")
                 {
-                    Exception exConn = new Exception("配置文件中连接字符串未找到");//进行错误的值添加
-                    throw exConn;
+                    throw new Exception("配置文件中连接字符串未找到");//进行错误的值添加
                 }
                 //替换连接字符串中的数据库用户
                 strConnOri = strConnOri.Replace("p***", "sd_dzbljk");

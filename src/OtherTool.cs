@@ -88,13 +88,11 @@ public class OtherTool
         }
         max--;
         // One Random for every call, so calls made close together don't repeat a seed; it is
-        // locked because Random is not thread-safe.
-        System.Random ro = random;
-        // Random.Next excludes its upper bound, hence max + 1. With 3 digits, min is 100 and max
-        // is 999, so the code is in 100..999.
-        lock (ro)
+        // locked because Random is not thread-safe. Random.Next excludes its upper bound, hence
+        // max + 1. With 3 digits, min is 100 and max is 999, so the code is in 100..999.
+        lock (random)
         {
-            code = ro.Next(min, max + 1);
+            code = random.Next(min, max + 1);
         }
 
         result = Convert.ToString(code);
@@ -184,8 +182,7 @@ public class OtherTool
     {
         // Encoding.Default is the system ANSI code page, so the result depends on the host's
         // locale. Characters encoding to fewer than two bytes get "*".
-        byte[] array = new byte[2];
-        array = System.Text.Encoding.Default.GetBytes(c);
+        byte[] array = System.Text.Encoding.Default.GetBytes(c);
         if (array.Length < 2)
             return ("*");
         // The first two bytes are read big-endian. For example, bytes 200 and 10 give 200*256+10 =

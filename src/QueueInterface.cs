@@ -30,7 +30,6 @@ public class QueueInterface : System.Web.Services.WebService
     {
         string ErrorStr = "", strConn = "", parameters = "", hisConn = "";
         OracleConnection conn = null;
-        StringBuilder sbLogFile = new StringBuilder();
 
         try
         {
@@ -39,7 +38,7 @@ public class QueueInterface : System.Web.Services.WebService
             {
                 hisConn = ConfigurationManager.ConnectionStrings["HISCONN"].ConnectionString;
                 if (hisConn == "")
-                { Exception ex = new Exception("配置文件中连接字符串未找到"); throw ex; }
+                { throw new Exception("配置文件中连接字符串未找到"); }
                 strConn = hisConn;
                 strConn = strConn.Replace("p***", "sd_dzbljk");
                 strConn = strConn.Replace("sd_hospital", "sd_dzbljk");
@@ -80,13 +79,11 @@ public class QueueInterface : System.Web.Services.WebService
             catch (Exception e)
             {
                 ErrorMsg = e.Message;
-                Response = "1";
                 Response = "<HtcpoeMessage><Response ServiceName = ''><Success>1</Success><Description>" + ErrorMsg + "</Description></Response></HtcpoeMessage>";
                 return Response;
             }
 
 
-            StringBuilder sbLogFile = new StringBuilder();
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
 
@@ -132,7 +129,6 @@ public class QueueInterface : System.Web.Services.WebService
         }
         catch (Exception e)
         {
-            Response = "1";
             ErrorMsg = errorString + "," + e.Message;
             Response = "<HtcpoeMessage><Response ServiceName = '" + serviceName + "'><Success>1</Success><Description>" + ErrorMsg + "</Description></Response></HtcpoeMessage>";
         }
@@ -151,7 +147,6 @@ public class QueueInterface : System.Web.Services.WebService
         string Description = "";
         string orderSn = "", parentOrderSn = "", drugCode = "", Dose = "", DoseUnitCode = "", orderType = "";
         float lsnum = 0;
-        StringBuilder sbLogFile = new StringBuilder();
         OracleConnection orderConn = null;
         try
         {
@@ -160,12 +155,10 @@ public class QueueInterface : System.Web.Services.WebService
 
             doc.LoadXml(Request);
             LogSql("测试", Request);
-            string servicename = XmlNodeValue(doc, "HtcpoeMessage/Request/ServiceName");
             string Flag = XmlNodeValue(doc, "HtcpoeMessage/Flag");
             string UserId = XmlNodeValue(doc, "HtcpoeMessage/User/UserId");
             string UserName = XmlNodeValue(doc, "HtcpoeMessage/User/UserName");
-            XmlNodeList orders = null;
-            orders = doc.SelectNodes("//OrderItem");
+            XmlNodeList orders = doc.SelectNodes("//OrderItem");
             lsnum = Convert.ToInt32(OracleDataAccess.GetSequence("SQ_BLJK_YZJKB0_LSH000"));//获得临时序列号
             string strConn = OracleDataAccess.GetConnectionString();
             orderConn = new OracleConnection(strConn);
@@ -594,7 +587,6 @@ public class QueueInterface : System.Web.Services.WebService
         int zdrqc = 0;
         try
         {
-            StringBuilder sbLogFile = new StringBuilder();
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
             doc.LoadXml(Request);
@@ -604,8 +596,7 @@ public class QueueInterface : System.Web.Services.WebService
             if (Pid == "") { Pid = "0"; Description = "住院流水不能为空"; return "<HtcpoeMessage><Response ServiceName='SERVICEDIAGNOSE'><Success>1</Success><Description>" + Description + "</Description></Response></HtcpoeMessage>"; }
             string ChiefComplaint = XmlNodeValue(doc, "HtcpoeMessage/ChiefComplaint");
 
-            XmlNodeList diagnoses = null;
-            diagnoses = doc.SelectNodes("//DiagnoseItem");
+            XmlNodeList diagnoses = doc.SelectNodes("//DiagnoseItem");
 
             string strConn = OracleDataAccess.GetConnectionString();
             using (OracleConnection diagnoseConn = new OracleConnection(strConn))
@@ -773,7 +764,6 @@ public class QueueInterface : System.Web.Services.WebService
         string Description = "";
         try
         {
-            StringBuilder sbLogFile = new StringBuilder();
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
             doc.LoadXml(Request);
@@ -910,7 +900,6 @@ public class QueueInterface : System.Web.Services.WebService
         string Tmp = "";
         try
         {
-            StringBuilder sbLogFile = new StringBuilder();
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
             doc.LoadXml(Request);
@@ -920,8 +909,7 @@ public class QueueInterface : System.Web.Services.WebService
             if (zyid == "") { zyid = "0"; }
             string Sql = "select SF_BLJK_StocKcheck(:YPBM00,:YPSL00,:ZYID00) RESULT  from dual";
             DataTable dt = QueryWithParameters(Sql, new OracleParameter("YPBM00", ypbm), new OracleParameter("YPSL00", sl), new OracleParameter("ZYID00", zyid));
-            DataRow dr;
-            dr = dt.Rows[0];
+            DataRow dr = dt.Rows[0];
             Tmp = dr["RESULT"].ToString();
             Success = dr["RESULT"].ToString().Substring(0, 1);
             if (Success == "1")
@@ -952,7 +940,6 @@ public class QueueInterface : System.Web.Services.WebService
         OracleConnection Conn = null;
         try
         {
-            StringBuilder sbLogFile = new StringBuilder();
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
 
@@ -1035,18 +1022,15 @@ public class QueueInterface : System.Web.Services.WebService
 
         try
         {
-            StringBuilder sbLogFile = new StringBuilder();
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
             doc.LoadXml(Request);
-            string servicename = XmlNodeValue(doc, "HtcpoeMessage/Request/ServiceName");
 
             string strConn = OracleDataAccess.GetConnectionString();
             Conn = new OracleConnection(strConn);
             Conn.Open();
             OracleCommand Cmd = new OracleCommand("SF_BLJK_PSJGQR", Conn);
-            XmlNodeList orders = null;
-            orders = doc.SelectNodes("//OrderItem");
+            XmlNodeList orders = doc.SelectNodes("//OrderItem");
             DbParameter[] Params = new DbParameter[7];
             foreach (XmlNode nd in orders)
             {
@@ -1145,7 +1129,6 @@ public class QueueInterface : System.Web.Services.WebService
         int countnum = 0;
         try
         {
-            StringBuilder sbLogFile = new StringBuilder();
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
             Request = Request.Trim();
@@ -1296,7 +1279,7 @@ public class QueueInterface : System.Web.Services.WebService
                     Tmp = Params + Description;
                     return Tmp;
                 }
-                ypmc = dt.Rows[0][0].ToString(); ;
+                ypmc = dt.Rows[0][0].ToString();
                 sql = "select BMMC00,BMBH00 from BM_BMBM00 where   BH0000=:BH0000";
                 dt = QueryWithParameters(sql, new OracleParameter("BH0000", yfbm));
                 if (dt.Rows.Count == 0)
@@ -1342,12 +1325,10 @@ public class QueueInterface : System.Web.Services.WebService
         string zyid = "";
         string PID = "";
         string dygc = "";
-        string dostr = "";
         string lsnum = "";
         OracleConnection Conn = null;
         try
         {
-            StringBuilder sbLogFile = new StringBuilder();
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
 
@@ -1458,7 +1439,7 @@ public class QueueInterface : System.Web.Services.WebService
             parameters[1] = new OracleParameter(":TRANNO", FunctionName);
             parameters[2] = new OracleParameter(":LOG000", Parameters);
             parameters[3] = new OracleParameter(":CZRQ00", System.DateTime.Now.ToString("yyyyMMdd"));
-            parameters[4] = new OracleParameter(":CZSJ00", System.DateTime.Now.ToString("HH:mm:ss")); ;
+            parameters[4] = new OracleParameter(":CZSJ00", System.DateTime.Now.ToString("HH:mm:ss"));
             OracleDataAccess.ExecuteNoneQuery(sql, parameters);
         }
         catch (OracleException e)
@@ -1580,7 +1561,7 @@ public class QueueInterface : System.Web.Services.WebService
         finally
         {
             if (sw != null)
-                ((IDisposable)sw).Dispose();
+                sw.Dispose();
 
         }
     }
@@ -1596,7 +1577,7 @@ public class QueueInterface : System.Web.Services.WebService
         {
             for (int i = 0; i < j; i++)
             {
-                if (Convert.ToInt32(str.ToCharArray()[i]) > 0xff)
+                if (str[i] > 0xff)
                 {
                     k += 2;
                 }
