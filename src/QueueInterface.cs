@@ -614,7 +614,7 @@ public class QueueInterface : System.Web.Services.WebService
                     string ICD000 = CurXmlNodeValue(diagnosenode, "DiagnoseCode");
                     string ZDMC00 = CurXmlNodeValue(diagnosenode, "DiagnoseName");
                     string zdrq = CurXmlNodeValue(diagnosenode, "DiagnoseDate").Substring(0, 8);
-                    string zdrj = CurXmlNodeValue(diagnosenode, "DiagnoseDate").Substring(8, 8);
+                    string zdsj = CurXmlNodeValue(diagnosenode, "DiagnoseDate").Substring(8, 8);
                     string SJBZ00 = CurXmlNodeValue(diagnosenode, "SuspectedInd");
                     string XKH000 = CurXmlNodeValue(diagnosenode, "Creator");
                     string ZDLX00 = CurXmlNodeValue(diagnosenode, "DiagnoseType");
@@ -646,7 +646,7 @@ public class QueueInterface : System.Web.Services.WebService
                     diagnoseParams[3].Value = ICD000;
                     diagnoseParams[4].Value = ZDMC00;
                     diagnoseParams[5].Value = zdrq;
-                    diagnoseParams[6].Value = zdrj;
+                    diagnoseParams[6].Value = zdsj;
                     diagnoseParams[7].Value = SJBZ00;
                     diagnoseParams[8].Value = XKH000;
                     diagnoseParams[9].Value = ZDLX00;
@@ -1569,11 +1569,11 @@ public class QueueInterface : System.Web.Services.WebService
     private string GetString(string str, int len)
     {
         string NewStr = string.Empty;
-        int i2 = System.Text.Encoding.Default.GetByteCount(str);
+        int byteCount = System.Text.Encoding.Default.GetByteCount(str);
         int j = str.Length;
         int k = 0;
         int r = 0;
-        if (i2 > len)
+        if (byteCount > len)
         {
             for (int i = 0; i < j; i++)
             {
